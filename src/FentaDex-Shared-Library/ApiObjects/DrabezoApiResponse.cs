@@ -1,0 +1,35 @@
+using FentaDex.Web;
+using System.Collections.Generic;
+using System.Net.Http;
+using Newtonsoft.Json;
+using System;
+using Newtonsoft.Json.Linq;
+
+namespace FentaDex.Api
+{
+    public static class DrabezoApiManager
+    {
+        /// <summary>
+        /// For internal API requests, only.
+        /// </summary>
+        public static DrabezoApiTokenResponse GetBearerToken(string consumerKey, string consumerSecret, string gatewayUrl = "https://gateway.university.example/token")
+        {
+            string form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+               { "grant_type", "client_credentials" },
+            }).ReadAsStringAsync().Result;
+
+
+            Exception httpException = null;
+            System.Net.HttpWebResponse status = null;
+            var result = new RequestUtilities().UrlRequest(gatewayUrl, form, RequestUtilities.DataType.FormUrlEncoded, method: RequestUtilities.Verb.Post, httpException: ref httpException, status: ref status, authType: RequestUtilities.AuthType.Basic, username: consumerKey, password: consumerSecret, acceptType: RequestUtilities.AcceptType.Json);
+            if (httpException != null)
+                return new DrabezoApiTokenResponse() { error = new GoogleGroupError() { message = httpException.Message, code = (int)status.StatusCode } };
+            return JsonConvert.DeserializeObject<DrabezoApiTokenResponse>(result);
+        }
+    }
+    public class DrabezoApiTokenRequest
+    {
+        public string grant_type { get; set; }
+    }
+}

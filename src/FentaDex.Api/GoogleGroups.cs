@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Net;
+
+namespace FentaDex.Api;
+
+public static class GoogleGroupService
+{
+    public static List<GoogleGroupError> UpdateGoogleGroups(string consumerKey, string consumerSecret,
+        List<GoogleGroup> groupsWithMembers,
+        string googleGroupApi = "https://gateway.api.example/ggroups/v1")
+    {
+        var gManager = new GoogleGroupsManager(consumerKey, consumerSecret, googleGroupApi);
+        return gManager.UpdateGoogleGroups(groupsWithMembers);
+    }
+    
+    public static GoogleGroupError ToGoogleGroupError(this HttpWebResponse res, string googleGroup,
+        string googleGroupMember, string message, string metadata)
+    {
+        if (res == null)
+            return new GoogleGroupError
+            {
+                code = 0,
+                googleGroup = googleGroup,
+                googleGroupMember = googleGroupMember,
+                message = message,
+                metadata = metadata,
+                requestUrl = null,
+                method = null
+            };
+        return new GoogleGroupError
+        {
+            code = (int)res.StatusCode,
+            googleGroup = googleGroup,
+            googleGroupMember = googleGroupMember,
+            message = message,
+            metadata = metadata,
+            requestUrl = res.ResponseUri.OriginalString,
+            method = res.Method
+        };
+    }   
+}

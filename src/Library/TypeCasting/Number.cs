@@ -1,0 +1,54 @@
+using System.Globalization;
+using Convert = System.Convert;
+
+namespace FentaDex.TypeCasting
+{
+    public static class Number
+    {
+        public static bool IsNumeric(this object testObject)
+        {
+            var isNumber = false;
+            if (testObject != null)
+            {
+                double returnNumber;
+                isNumber = double.TryParse(Convert.ToString(testObject),
+                    NumberStyles.Any,
+                    NumberFormatInfo.InvariantInfo,
+                    out returnNumber);
+            }
+
+            return isNumber;
+        }
+
+        public static decimal ToDecimal(this object testObject)
+        {
+            return decimal.Parse(testObject.ToString());
+        }
+
+        public static decimal? ToDecimalOrNull(this object testObject)
+        {
+            if (testObject.ToString() == "") return null;
+
+            return decimal.Parse(testObject.ToString());
+        }
+
+        public static int ToInt(this object testObject)
+        {
+            return int.Parse(testObject.ToString());
+        }
+
+        public static ulong ToInt64(this object testObject)
+        {
+            return ulong.Parse(testObject.ToString());
+        }
+        public static double ToDouble(this object testObject)
+        {
+            return double.Parse(testObject.ToString());
+        }
+
+        public static string FormatCurrency(this decimal inputDecimal)
+        {
+            return string.Format("{0:C}", inputDecimal);
+        }
+    }
+}
