@@ -13,8 +13,8 @@ public static class GoogleGroupService
         return gManager.UpdateGoogleGroups(groupsWithMembers);
     }
     
-    public static GoogleGroupError ToGoogleGroupError(this HttpWebResponse res, string googleGroup,
-        string googleGroupMember, string message, string metadata)
+    public static GoogleGroupError ToGoogleGroupError(this HttpWebResponse res, string googleGroup = null,
+        string googleGroupMember = null, string message = null, string methodResponse = null)
     {
         if (res == null)
             return new GoogleGroupError
@@ -23,7 +23,7 @@ public static class GoogleGroupService
                 googleGroup = googleGroup,
                 googleGroupMember = googleGroupMember,
                 message = message,
-                metadata = metadata,
+                metadata = methodResponse,
                 requestUrl = null,
                 method = null
             };
@@ -33,7 +33,7 @@ public static class GoogleGroupService
             googleGroup = googleGroup,
             googleGroupMember = googleGroupMember,
             message = message,
-            metadata = metadata,
+            metadata = methodResponse,
             requestUrl = res.ResponseUri.OriginalString,
             method = res.Method
         };

@@ -22,7 +22,7 @@ namespace FentaDex.Api
 
             Exception httpException = null;
             System.Net.HttpWebResponse status = null;
-            var result = new RequestUtilities().UrlRequest(gatewayUrl, form, RequestUtilities.DataType.FormUrlEncoded, method: RequestUtilities.Verb.Post, httpException: ref httpException, status: ref status, authType: RequestUtilities.AuthType.Basic, username: consumerKey, password: consumerSecret, acceptType: RequestUtilities.AcceptType.Json);
+            var result = new RequestUtilities().UrlRequest(gatewayUrl, form, RequestUtilities.DataType.FormUrlEncoded, verbType: RequestUtilities.Verb.Post, ex: ref httpException, res: ref status, authType: RequestUtilities.AuthType.Basic, username: consumerKey, password: consumerSecret, acceptType: RequestUtilities.AcceptType.Json);
             if (httpException != null)
                 return new DrabezoApiTokenResponse() { error = new GoogleGroupError() { message = httpException.Message, code = (int)status.StatusCode } };
             return JsonConvert.DeserializeObject<DrabezoApiTokenResponse>(result);
@@ -31,5 +31,14 @@ namespace FentaDex.Api
     public class DrabezoApiTokenRequest
     {
         public string grant_type { get; set; }
+    }
+
+    /// <summary>
+    /// The token endpoint's answer: the bearer token, or the error met.
+    /// </summary>
+    public class DrabezoApiTokenResponse
+    {
+        public string access_token { get; set; }
+        public GoogleGroupError error { get; set; } // Custom error
     }
 }

@@ -70,6 +70,11 @@ namespace FentaDex.Api
 		public GoogleGroupError error { get; set; } // Custom error
 	}
 
+	/// <summary>
+	/// The gateway's answer to a group insert: the group as it was stored.
+	/// </summary>
+	public class GroupInsertResponse : GoogleGroupResponse { }
+
 	public class BearerTokenResponse
 	{
 		public string bearerToken { get; set; }
