@@ -7,9 +7,10 @@ public static class GoogleGroupService
 {
     public static List<GoogleGroupError> UpdateGoogleGroups(string consumerKey, string consumerSecret,
         List<GoogleGroup> groupsWithMembers,
-        string googleGroupApi = "https://gateway.api.example/ggroups/v1")
+        string googleGroupApi = "https://gateway.api.example/ggroups/v1",
+        string tokenUrl = "https://gateway.api.campus.example/token")
     {
-        var gManager = new GoogleGroupsManager(consumerKey, consumerSecret, googleGroupApi);
+        var gManager = new GoogleGroupsManager(consumerKey, consumerSecret, googleGroupApi, tokenUrl);
         return gManager.UpdateGoogleGroups(groupsWithMembers);
     }
     

@@ -100,18 +100,20 @@ namespace FentaDex.Api
         private string consumerKey;
         private string consumerSecret;
         private string googleGroupUrl = "";
-        public GoogleGroupsManager(string consumerKey, string consumerSecret, string googleGroupApi = "https://gateway.api.campus.example/ggroups/v1")
+        private string tokenUrl;
+        public GoogleGroupsManager(string consumerKey, string consumerSecret, string googleGroupApi = "https://gateway.api.campus.example/ggroups/v1", string tokenUrl = "https://gateway.api.campus.example/token")
         {
             this.consumerKey = consumerKey;
             this.consumerSecret = consumerSecret;
             this.googleGroupUrl = googleGroupApi;
+            this.tokenUrl = tokenUrl;
         }
 
         private BearerTokenResponse GetBearerToken()
         {
             var rtn = new BearerTokenResponse();
 
-            var bearerTokenResponse = DrabezoApiManager.GetBearerToken(consumerKey, consumerSecret, "https://gateway.api.campus.example/token");
+            var bearerTokenResponse = DrabezoApiManager.GetBearerToken(consumerKey, consumerSecret, tokenUrl);
             if (bearerTokenResponse.error != null)
             {
                 rtn.error = bearerTokenResponse.error;
