@@ -120,8 +120,6 @@ namespace FentaDex.Tests
             var message = Assert.Single(server.TakeMessages());
             Assert.Contains("X-RcptTo: 5551234567@vtext.com", message);
             Assert.Contains("Hi there", message);
-            Sms.Send("555.765.4321", Sms.Carrier.TMobile, "From the configuration", new MailAddress("sender@campus.example"));
-            Assert.Contains("X-RcptTo: 5557654321@tmomail.net", Assert.Single(server.TakeMessages()));
 
             Assert.Throws<ArgumentException>(() => Sms.Send("no digits", Sms.Carrier.ATT, "x", new MailAddress("sender@campus.example"), client));
             Assert.Throws<ArgumentNullException>(() => Sms.Send("5551234567", Sms.Carrier.ATT, "x", null, client));

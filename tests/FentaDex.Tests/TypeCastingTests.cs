@@ -8,11 +8,6 @@ namespace FentaDex.Tests
 {
     public class TypeCastingTests
     {
-        public TypeCastingTests()
-        {
-            CultureInfo.CurrentCulture = new CultureInfo("en-US");
-        }
-
         [Fact]
         public void HexConverts()
         {
@@ -24,6 +19,7 @@ namespace FentaDex.Tests
         [Fact]
         public void DatesParseAndConvert()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             Assert.True("12/11/2026".IsDate());
             Assert.False("not a date".IsDate());
             Assert.Equal(new DateTime(2026, 12, 25), "12252026".ToDate());
@@ -57,6 +53,7 @@ namespace FentaDex.Tests
         [Fact]
         public void NumbersParseAndFormat()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             Assert.True("1,234.5".IsNumeric());
             Assert.True(12.IsNumeric());
             Assert.False("12a".IsNumeric());

@@ -38,7 +38,9 @@ namespace FentaDex.Api
     /// </summary>
     public class DrabezoApiTokenResponse
     {
+        /// <summary>The bearer token.</summary>
         public string access_token { get; set; }
+        /// <summary>The error met, if any.</summary>
         public GoogleGroupError error { get; set; } // Custom error
     }
 }
