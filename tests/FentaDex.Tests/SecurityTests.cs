@@ -38,7 +38,6 @@ namespace FentaDex.Tests
         public void AesRoundTripsWithMatchedBlockSize(string key)
         {
             var cipherText = Cryptography.EncryptAESWithMatchedBlocksize("Hello, AES!", key);
-            Assert.StartsWith(cipherText.Substring(0, key.Length), cipherText);
             Assert.Equal("Hello, AES!", Cryptography.DecryptAES(cipherText, key, matchBlockSize: true));
             Assert.Equal("Hello, AES!", Cryptography.DecryptAES(Cryptography.EncryptAES("Hello, AES!", key), key));
         }
