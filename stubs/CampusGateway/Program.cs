@@ -18,8 +18,7 @@ var sync = new object();
 app.Use(async (context, next) =>
 {
     var isOpen = context.Request.Path == "/token" || (context.Request.Path == "/register" && HttpMethods.IsPost(context.Request.Method));
-    var authorization = context.Request.Headers.Authorization.ToString();
-    var token = authorization.StartsWith("Bearer ") ? authorization.Substring(7) : null;
+    var token = BearerToken(context.Request);
     lock (sync)
     {
         if (!isOpen && (token == null || !registeredTokens.Contains(token)))
@@ -48,11 +47,10 @@ app.MapPost("/token", (HttpRequest request) =>
 
 app.MapPost("/register", (HttpRequest request) =>
 {
-    var authorization = request.Headers.Authorization.ToString();
-    var token = authorization.StartsWith("Bearer ") ? authorization.Substring(7) : "";
+    var token = BearerToken(request);
     lock (sync)
     {
-        if (!issuedTokens.Contains(token))
+        if (token == null || !issuedTokens.Contains(token))
         {
             return Results.Unauthorized();
         }
@@ -175,6 +173,12 @@ Member FindMember(string email, string memberKey)
     return groups.TryGetValue(email, out var group)
         ? group.members.FirstOrDefault(x => x.id == memberKey || string.Equals(x.email, memberKey, StringComparison.OrdinalIgnoreCase))
         : null;
+}
+
+static string BearerToken(HttpRequest request)
+{
+    var authorization = request.Headers.Authorization.ToString();
+    return authorization.StartsWith("Bearer ") ? authorization.Substring(7) : null;
 }
 
 static object Error(int code, string message)
