@@ -19,9 +19,10 @@ public class Crypto
     public static string ConvertStringToHex(string plainText)
     {
         var textHex = "";
-        for (var i = 0; i < plainText.Length; i++)
+        var bytes = Encoding.UTF8.GetBytes(plainText);
+        for (var i = 0; i < bytes.Length; i++)
         {
-            textHex += Convert.ToByte(plainText.Substring(i, 1)[0]).ToString("x2");
+            textHex += bytes[i].ToString("x2");
         }
         return textHex;
     }
@@ -29,12 +30,12 @@ public class Crypto
     [Obsolete("Use FentaDex.TypeCasting.ConvertHexToString")]
     public static string ConvertHexToString(string hexText)
     {
-        var plainText = "";
+        var bytes = new byte[hexText.Length / 2];
         for (var i = 0; i < hexText.Length; i += 2)
         {
-            plainText += Convert.ToChar(Convert.ToUInt32(hexText.Substring(i, 2), 16));
+            bytes[i / 2] = Convert.ToByte(hexText.Substring(i, 2), 16);
         }
-        return plainText;
+        return Encoding.UTF8.GetString(bytes);
     }
 
     [Obsolete("Use FentaDex.Security.Hash.MD5Hash")]
@@ -47,7 +48,7 @@ public class Crypto
         var hashResult = md5.ComputeHash(data);
         for (var i = 0; i < hashResult.Length; i++)
         {
-            hashBuilder[i] = hashResult[i].ToString("x");
+            hashBuilder[i] = hashResult[i].ToString("x2");
             sb += hashBuilder[i];
         }
         md5.Dispose();

@@ -11,7 +11,10 @@ namespace FentaDex.Tests
         {
             Assert.Equal("48692021", Crypto.ConvertStringToHex("Hi !"));
             Assert.Equal("Hi !", Crypto.ConvertHexToString("48692021"));
+            Assert.Equal("c3a9e282ac", Crypto.ConvertStringToHex("\u00e9\u20ac"));
+            Assert.Equal("\u00e9\u20ac", Crypto.ConvertHexToString("c3a9e282ac"));
             Assert.Equal("5d41402abc4b2a76b9719d911017c592", Crypto.GetMD5Hash("hello"));
+            Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", Crypto.GetMD5Hash(""));
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Crypto.GetSha1Hash("abc", Encoding.UTF8));
             Assert.Equal("plain", Crypto.DecryptTripleDES(Crypto.EncryptTripleDES("plain", "key"), "key"));
             Assert.Equal("plain", Crypto.DecryptTripleDES(Crypto.EncryptTripleDES("plain", "key", Crypto.CharacterSet.Extended), "key"));

@@ -94,6 +94,7 @@ namespace FentaDex.Tests
         public void HashesMatchKnownValues()
         {
             Assert.Equal("5d41402abc4b2a76b9719d911017c592", Hash.MD5Hash("hello"));
+            Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", Hash.MD5Hash(""));
             Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Hash.Sha1Hash("abc", Encoding.UTF8));
             Assert.Equal("1b8069ef8b3e9870e89eae045a7f0936a78078dcea07ae4f6d372d6b391c1b5d", Hash.Sha256Hash("abc", "salt", 3));
             Assert.Equal("85b0ea8f62246cca5571e14761c7a8bff53118ca006fa6ab1b513aae4bd915f02078e7d3a3d76488c165de039cda5ba0d063c8bc89f586d28253e6db7c004d7c", Hash.Sha512Hash("abc", "salt", 3));

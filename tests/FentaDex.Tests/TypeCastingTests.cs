@@ -13,6 +13,8 @@ namespace FentaDex.Tests
         {
             Assert.Equal("41627a", "Abz".ConvertStringToHex());
             Assert.Equal("Abz", "41627a".ConvertHexToString());
+            Assert.Equal("c3a9e282ac", "\u00e9\u20ac".ConvertStringToHex());
+            Assert.Equal("\u00e9\u20ac", "c3a9e282ac".ConvertHexToString());
             Assert.Equal("00ff10", new byte[] { 0, 255, 16 }.BytesToHex());
         }
 
@@ -62,7 +64,8 @@ namespace FentaDex.Tests
             Assert.Null("".ToDecimalOrNull());
             Assert.Equal(3.25m, "3.25".ToDecimalOrNull());
             Assert.Equal(42, "42".ToInt());
-            Assert.Equal(9000000000UL, "9000000000".ToInt64());
+            Assert.Equal(9000000000L, "9000000000".ToInt64());
+            Assert.Equal(-5L, "-5".ToInt64());
             Assert.Equal(0.5, "0.5".ToDouble());
             Assert.Equal("$1,234.50", 1234.5m.FormatCurrency());
             Assert.Throws<FormatException>(() => "abc".ToInt());
@@ -83,6 +86,7 @@ namespace FentaDex.Tests
         [InlineData(13, 5, "1:05 PM")]
         [InlineData(12, 30, "12:30 PM")]
         [InlineData(9, 7, "9:07 AM")]
+        [InlineData(0, 5, "12:05 AM")]
         public void TimeOfDayConverts(int hours, int minutes, string expected)
         {
             Assert.Equal(expected, new TimeSpan(hours, minutes, 0).ConvertTimespanToString());

@@ -29,7 +29,7 @@ namespace FentaDex.Security
 
             for (int i = 0; i < md5Hash.Length; i++)
             {
-                hashedSetString[i] = md5Hash[i].ToString("x");
+                hashedSetString[i] = md5Hash[i].ToString("x2");
                 returnString += hashedSetString[i];
             }
 

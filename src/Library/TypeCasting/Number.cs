@@ -37,9 +37,9 @@ namespace FentaDex.TypeCasting
             return int.Parse(testObject.ToString());
         }
 
-        public static ulong ToInt64(this object testObject)
+        public static long ToInt64(this object testObject)
         {
-            return ulong.Parse(testObject.ToString());
+            return long.Parse(testObject.ToString());
         }
         public static double ToDouble(this object testObject)
         {

@@ -17,7 +17,7 @@ namespace FentaDex.TypeCasting
             }
             else
             {
-                timeString = string.Format("{0:#0}:{1:00} AM", ts.Hours, ts.Minutes);
+                timeString = string.Format("{0:#0}:{1:00} AM", ts.Hours == 0 ? 12 : ts.Hours, ts.Minutes);
             }
 
             return timeString;
