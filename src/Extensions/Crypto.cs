@@ -60,7 +60,7 @@ public class Crypto
     {
         var data = enc.GetBytes(text);
 
-        var sha1 = new SHA1CryptoServiceProvider();
+        using var sha1 = new SHA1CryptoServiceProvider();
         var hashData = sha1.ComputeHash(data);
         return BitConverter.ToString(hashData).Replace("-", "");
     }
@@ -114,20 +114,16 @@ public class Crypto
         base64Text = base64Text.Replace("@@12", "+");
         var iv = base64Text.Substring(0, 8);
         base64Text = base64Text.Substring(8, base64Text.Length - 8);
-        var tdes = new TripleDESCryptoServiceProvider();
-        var hashProvider = new MD5CryptoServiceProvider();
+        using var tdes = new TripleDESCryptoServiceProvider();
+        using var hashProvider = new MD5CryptoServiceProvider();
 
         tdes.Key = hashProvider.ComputeHash(Encoding.UTF8.GetBytes(key));
         tdes.Mode = cMode;
         tdes.IV = Encoding.UTF8.GetBytes(iv);
 
-        var decryptor = tdes.CreateDecryptor();
+        using var decryptor = tdes.CreateDecryptor();
         var data = Convert.FromBase64String(base64Text);
         var result = Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 0, data.Length));
-
-        tdes.Dispose();
-        hashProvider.Dispose();
-        decryptor.Dispose();
 
         return result;
     }
@@ -267,15 +263,14 @@ public class Crypto
             };
         }
 
-        var decryptor = aes.CreateDecryptor();
+        using (aes)
+        using (var decryptor = aes.CreateDecryptor())
+        {
+            //Decryption
+            var result = decryptor.TransformFinalBlock(data, 0, data.Length);
 
-        //Decryption
-        var result = decryptor.TransformFinalBlock(data, 0, data.Length);
-
-        aes.Dispose();
-        decryptor.Dispose();
-
-        return Encoding.UTF8.GetString(result);
+            return Encoding.UTF8.GetString(result);
+        }
     }
 
     [Obsolete("Use FentaDex.Security.Cryptography.GenerateUniqueKey")]

@@ -184,7 +184,7 @@ public class PasswordHash
     {
         var numBytes = use512 ? 64 : 32;
 
-        var rng = new RNGCryptoServiceProvider();
+        using var rng = new RNGCryptoServiceProvider();
         var stringSalt = new byte[numBytes];
         rng.GetBytes(stringSalt);
         return BytesToHex(stringSalt);

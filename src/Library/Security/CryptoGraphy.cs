@@ -64,17 +64,14 @@ namespace FentaDex.Security
             base64Text = base64Text.Replace("@@12", "+");
             var iv = base64Text.Substring(0, 8);
             base64Text = base64Text.Substring(8, base64Text.Length - 8);
-            var tripleDesCryptoService = new TripleDESCryptoServiceProvider();
-            var md5CryptoService = new MD5CryptoServiceProvider();
+            using var tripleDesCryptoService = new TripleDESCryptoServiceProvider();
+            using var md5CryptoService = new MD5CryptoServiceProvider();
             tripleDesCryptoService.Key = md5CryptoService.ComputeHash(Encoding.UTF8.GetBytes(key));
             tripleDesCryptoService.Mode = cMode;
             tripleDesCryptoService.IV = Encoding.UTF8.GetBytes(iv);
-            var decryptor = tripleDesCryptoService.CreateDecryptor();
+            using var decryptor = tripleDesCryptoService.CreateDecryptor();
             var bytes = Convert.FromBase64String(base64Text);
             var decodedString = Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
-            tripleDesCryptoService.Dispose();
-            md5CryptoService.Dispose();
-            decryptor.Dispose();
             return decodedString;
         }
 
@@ -220,12 +217,12 @@ namespace FentaDex.Security
                 };
             }
 
-            var cryptoService = rDel;
-            var decryptor = cryptoService.CreateDecryptor();
-            var resultArray = decryptor.TransformFinalBlock(encryptedArray, 0, encryptedArray.Length);
-            cryptoService.Dispose();
-            decryptor.Dispose();
-            return resultArray;
+            using (var cryptoService = rDel)
+            using (var decryptor = cryptoService.CreateDecryptor())
+            {
+                var resultArray = decryptor.TransformFinalBlock(encryptedArray, 0, encryptedArray.Length);
+                return resultArray;
+            }
         }
         #endregion
 
@@ -434,7 +431,8 @@ namespace FentaDex.Security
 
             try
             {
-                var cryptoStream = new CryptoStream(outputStream, aesProvider.CreateEncryptor(), CryptoStreamMode.Write);
+                using var encryptor = aesProvider.CreateEncryptor();
+                using var cryptoStream = new CryptoStream(outputStream, encryptor, CryptoStreamMode.Write, true);
 
                 inputStream.CopyTo(cryptoStream, 4096);
 
@@ -485,7 +483,8 @@ namespace FentaDex.Security
 
             try
             {
-                var cryptoStream = new CryptoStream(outputStream,aesProvider.CreateEncryptor(), CryptoStreamMode.Write);
+                using var encryptor = aesProvider.CreateEncryptor();
+                using var cryptoStream = new CryptoStream(outputStream, encryptor, CryptoStreamMode.Write, true);
 
                 await inputStream.CopyToAsync(cryptoStream, 4096);
 

@@ -46,7 +46,7 @@ namespace FentaDex.Security
         public static string Sha1Hash(string text, Encoding enc)
         {
             var buffer = enc.GetBytes(text);
-            var sha512 = new SHA1CryptoServiceProvider();
+            using var sha512 = new SHA1CryptoServiceProvider();
             var output = BitConverter.ToString(sha512.ComputeHash(buffer)).Replace("-", "");
             return output;
         }
@@ -184,7 +184,7 @@ namespace FentaDex.Security
         /// <returns>The Salt</returns>
         public static string GenerateRandomSalt(int size)
         {
-            var rngCrypto = new RNGCryptoServiceProvider();
+            using var rngCrypto = new RNGCryptoServiceProvider();
             var arr = new byte[size];
             rngCrypto.GetBytes(arr);
 
