@@ -89,10 +89,10 @@ namespace FentaDex.Web
             rootNode = elementSelectQueries.Aggregate(rootNode,
                 (current,
                     elementSelectQuery) => 
-                    current.SelectSingleNode(elementSelectQuery));
+                    current?.SelectSingleNode(elementSelectQuery));
 
             // Check for html link elements and replace relative links with absoulte links
-            var links = rootNode.SelectNodes("//a[not(starts-with(@href, 'http') or starts-with(@href, '/'))]");
+            var links = rootNode?.SelectNodes("//a[not(starts-with(@href, 'http'))]");
 
             if (links != null)
             {
@@ -100,11 +100,11 @@ namespace FentaDex.Web
                 {
                     HtmlAttribute currAttribute = link.Attributes["href"];
                     if (currAttribute != null)
-                        currAttribute.Value = "/" + currAttribute.Value;
+                        currAttribute.Value = new Uri(new Uri(sourceUrl), currAttribute.Value).AbsoluteUri;
                 }
             }
 
-            var element = rootNode.OuterHtml;
+            var element = rootNode?.OuterHtml ?? "";
 
             if (!string.IsNullOrWhiteSpace(cacheKey) && cacheExpirationMinutes > 0)
                 Cache.Add(cacheKey, element, cacheExpirationMinutes);

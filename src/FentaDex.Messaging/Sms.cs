@@ -43,7 +43,7 @@ public static class Sms
         var toAddress = GetMailAddress(phoneNumber, carrier);
         if (from == null)
             throw new ArgumentNullException(nameof(from));
-        var msg = new MailMessage(from, toAddress)
+        using var msg = new MailMessage(from, toAddress)
         {
             Body = message
         };

@@ -66,6 +66,20 @@ namespace FentaDex.Tests
         }
 
         [Fact]
+        public void SyncReportsGatewayGroupsOutsideTheListAndSyncsTheRest()
+        {
+            using var gateway = new CampusGateway();
+            var manager = gateway.Manager();
+            manager.GoogleGroupAdd(Group("team@other.example", "Team"));
+            manager.GoogleGroupAdd(Group("solo@other.example", "Solo"));
+            var errors = manager.UpdateGoogleGroups(new List<GoogleGroup> { Group("team", "Team", Member("ann@campus.example")), new GoogleGroup { email = "bare", name = "Bare" } });
+            Assert.Equal(4, errors.Count);
+            Assert.All(errors, x => Assert.Equal(404, x.code));
+            Assert.Equal("ann@campus.example:MEMBER", Members(manager, "team"));
+            Assert.Empty(manager.GoogleGroupGetMembers("bare").members);
+        }
+
+        [Fact]
         public void SyncStopsBeforeAnyRequestWithoutGroupsOrWithAnEmptyGroupAddress()
         {
             var nowhere = "http://127.0.0.1:" + CampusGateway.FreePort();
@@ -120,6 +134,10 @@ namespace FentaDex.Tests
             var refused = DrabezoApiManager.GetBearerToken(CampusGateway.ConsumerKey, "wrong", gateway.TokenUrl);
             Assert.Equal(401, refused.error.code);
             Assert.Null(refused.access_token);
+            Assert.Equal(0, DrabezoApiManager.GetBearerToken("key", "secret", "http://127.0.0.1:" + CampusGateway.FreePort() + "/token").error.code);
+            var errors = gateway.Manager("wrong").UpdateGoogleGroups(new List<GoogleGroup> { Group("alpha", "Alpha") });
+            Assert.Equal(3, errors.Count);
+            Assert.All(errors, x => Assert.Equal(401, x.code));
         }
 
         [Theory]
@@ -142,6 +160,7 @@ namespace FentaDex.Tests
             Assert.Equal(75, group.name.Length);
             Assert.Equal(300, group.description.Length);
             Assert.Empty(group.ValidateRequest());
+            Assert.Empty(new GoogleGroup { email = "bare" }.ValidateRequest());
         }
     }
 }

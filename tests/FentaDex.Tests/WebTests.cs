@@ -58,7 +58,7 @@ namespace FentaDex.Tests
         }
 
         [Fact]
-        public void UrlRequestHandsBackErrorStatusAndException()
+        public async Task UrlRequestHandsBackErrorStatusAndException()
         {
             using var server = new LocalWebServer { Status = 404, Answer = "missing" };
             Exception ex = null;
@@ -69,6 +69,9 @@ namespace FentaDex.Tests
             Assert.Equal(HttpStatusCode.NotFound, res.StatusCode);
             Assert.False(res.IsSuccessStatusCode());
             Assert.False(WebRequestHelpers.IsSuccessStatusCode(null));
+
+            var thrown = await Assert.ThrowsAsync<WebException>(() => new RequestUtilities().UrlRequestAsync(server.Url, null, RequestUtilities.DataType.Json, RequestUtilities.Verb.Get));
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)thrown.Response).StatusCode);
         }
 
         [Fact]
@@ -81,12 +84,15 @@ namespace FentaDex.Tests
             Assert.Equal("Build", (string)card["title"]);
             Assert.Equal("It passed", (string)card["text"]);
             Assert.Equal("00FF00", (string)card["themeColor"]);
-            await new RequestUtilities().SendMsTeamsRoomMessage(server.Url, "Build", "It passed");
-            Assert.Null(JObject.Parse(server.Body)["themeColor"]);
+            await new RequestUtilities().SendMsTeamsRoomMessage(server.Url, "Build \"7\"", "C:\\out\nok");
+            card = JObject.Parse(server.Body);
+            Assert.Null(card["themeColor"]);
+            Assert.Equal("Build \"7\"", (string)card["title"]);
+            Assert.Equal("C:\\out\nok", (string)card["text"]);
         }
 
         [Fact]
-        public void ScraperSelectsMakesLinksRootedAndCaches()
+        public void ScraperSelectsMakesLinksAbsoluteAndCaches()
         {
             using var server = new LocalWebServer
             {
@@ -94,7 +100,8 @@ namespace FentaDex.Tests
             };
             var select = new List<string> { "//div[@id='news']" };
             var element = HtmlScrapper.GetExternalHtmlElement(server.Url, select);
-            Assert.Equal("<div id='news'><a href='/story.html'>s</a><a href='http://site.example/x'>x</a><a href='/top'>t</a></div>", element);
+            Assert.Equal($"<div id='news'><a href='{server.Url}story.html'>s</a><a href='http://site.example/x'>x</a><a href='{server.Url}top'>t</a></div>", element);
+            Assert.Equal("", HtmlScrapper.GetExternalHtmlElement(server.Url, new List<string> { "//div[@id='none']", "//a" }));
 
             Cache.Clear();
             Assert.Equal(element, HtmlScrapper.GetExternalHtmlElement(server.Url, select, "tests.news"));

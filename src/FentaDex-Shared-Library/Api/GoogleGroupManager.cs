@@ -75,6 +75,10 @@ namespace FentaDex.Api
                     try
                     {
                         var response = GetBearerToken();
+                        if (response.error != null)
+                        {
+                            return null;
+                        }
 
                         if (tokenCache == null)
                         {
@@ -164,7 +168,11 @@ namespace FentaDex.Api
                 Console.WriteLine($"deleting {removeGoogleGroups?.Count() ?? 0} groups.");
                 Parallel.ForEach(removeGoogleGroups, new ParallelOptions() { MaxDegreeOfParallelism = 10 }, removeGoogleGroup =>
                 {
-                    GoogleGroupRemove(removeGoogleGroup);
+                    var removeError = GoogleGroupRemove(removeGoogleGroup);
+                    if (removeError != null)
+                    {
+                        errorList.Add(removeError);
+                    }
                 });
 
                 // then add any groups that are new.
@@ -197,10 +205,15 @@ namespace FentaDex.Api
                 {
                     Console.WriteLine(updateGroup);
                     var googleGroupFromApi = GetGoogleGroup(updateGroup);
+                    if (googleGroupFromApi.error != null)
+                    {
+                        errorList.Add(googleGroupFromApi.error);
+                        return;
+                    }
 
                     var groupInformation = groupsWithMembers.FirstOrDefault(x => x.email == googleGroupFromApi.email);
 
-                    if (googleGroupFromApi.email == groupInformation.email)
+                    if (googleGroupFromApi.email == groupInformation?.email)
                     {
                         if (googleGroupFromApi.description != groupInformation.description
                             || googleGroupFromApi.name != groupInformation.name)
@@ -245,6 +258,10 @@ namespace FentaDex.Api
                     var googleGroupMembers = response?.members ?? new List<GroupMemberResponse>();
 
                     var groupMembers = groupsWithMembers.FirstOrDefault(x => x.email == googleGroup);
+                    if (groupMembers?.Members == null)
+                    {
+                        continue;
+                    }
                     var updateMembers = groupMembers.Members;
 
                     for (int i = 0; i < updateMembers?.Count(); i++)
@@ -616,8 +633,15 @@ namespace FentaDex.Api
             }
             else if (email.Contains("@"))
             {
-                MailAddress a = new MailAddress(email);
-                return a.User + "@g-groups.campus.example";
+                try
+                {
+                    MailAddress a = new MailAddress(email);
+                    return a.User + "@g-groups.campus.example";
+                }
+                catch (FormatException)
+                {
+                    // not a valid address: fall through to the error below.
+                }
             }
 
             error = new GoogleGroupError

@@ -24,7 +24,7 @@ namespace FentaDex.Api
             System.Net.HttpWebResponse status = null;
             var result = new RequestUtilities().UrlRequest(gatewayUrl, form, RequestUtilities.DataType.FormUrlEncoded, verbType: RequestUtilities.Verb.Post, ex: ref httpException, res: ref status, authType: RequestUtilities.AuthType.Basic, username: consumerKey, password: consumerSecret, acceptType: RequestUtilities.AcceptType.Json);
             if (httpException != null)
-                return new DrabezoApiTokenResponse() { error = new GoogleGroupError() { message = httpException.Message, code = (int)status.StatusCode } };
+                return new DrabezoApiTokenResponse() { error = new GoogleGroupError() { message = httpException.Message, code = (int?)status?.StatusCode ?? 0 } };
             return JsonConvert.DeserializeObject<DrabezoApiTokenResponse>(result);
         }
     }

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 
 namespace FentaDex.Web
 {
@@ -80,9 +82,9 @@ namespace FentaDex.Web
         /// <returns></returns>
         public async Task<string> SendMsTeamsRoomMessage(string msTeamsAddress, string title, string message, string themeColor = null)
         {
-            var themeColorJson = !string.IsNullOrWhiteSpace(themeColor) ? $"\"themeColor\": \"{themeColor}\", " : "";
+            var themeColorJson = !string.IsNullOrWhiteSpace(themeColor) ? $"\"themeColor\": \"{HttpUtility.JavaScriptStringEncode(themeColor)}\", " : "";
 
-            var msTeamsMessageString = $"{{{themeColorJson}\"text\": \"{message}\", \"title\": \"{title}\"}}";
+            var msTeamsMessageString = $"{{{themeColorJson}\"text\": \"{HttpUtility.JavaScriptStringEncode(message)}\", \"title\": \"{HttpUtility.JavaScriptStringEncode(title)}\"}}";
 
             return await UrlRequestAsync(
                 msTeamsAddress,
@@ -101,10 +103,10 @@ namespace FentaDex.Web
             AcceptType? acceptType = null,
             string bearerToken = null)
         {
-            var ex = new Exception();
+            Exception ex = null;
             HttpWebResponse res = null;
 
-            return UrlRequest(
+            var result = await Task.Run(() => UrlRequest(
                 url,
                 data,
                 dataType,
@@ -115,7 +117,16 @@ namespace FentaDex.Web
                 username,
                 password,
                 acceptType,
-                bearerToken);
+                bearerToken));
+
+            // the caller gets no response to close: release its connection, and hand back a failure as the exception
+            res?.Close();
+            if (ex != null)
+            {
+                ExceptionDispatchInfo.Capture(ex).Throw();
+            }
+
+            return result;
         }
 
         public string UrlRequest(string url,
@@ -154,33 +165,33 @@ namespace FentaDex.Web
                 ? _verbString[(int) verbType] 
                 : VerbOverride;
 
-            //Only set up a data stream if we have data to send
-            if (!string.IsNullOrWhiteSpace(data))
-            {
-                if (dataType != DataType.None)
-                {
-                    var dataBytes = Encoding.UTF8.GetBytes(data);
-
-                    httpReq.ContentType = string.IsNullOrWhiteSpace(DataTypeOverride)
-                        ? _dataTypeString[(int) dataType]
-                        : DataTypeOverride;
-
-                    //GET requests have no body to send
-                    if (verbType != Verb.Get)
-                    {
-                        httpReq.ContentLength = dataBytes.Length;
-
-                        Stream strm = httpReq.GetRequestStream();
-                        strm.Write(dataBytes, 0, dataBytes.Length);
-                        strm.Close();
-                    }
-                }
-            }
-
-            httpReq.Timeout = Timeout;
-
             try
             {
+                //Only set up a data stream if we have data to send
+                if (!string.IsNullOrWhiteSpace(data))
+                {
+                    if (dataType != DataType.None)
+                    {
+                        var dataBytes = Encoding.UTF8.GetBytes(data);
+
+                        httpReq.ContentType = string.IsNullOrWhiteSpace(DataTypeOverride)
+                            ? _dataTypeString[(int) dataType]
+                            : DataTypeOverride;
+
+                        //GET requests have no body to send
+                        if (verbType != Verb.Get)
+                        {
+                            httpReq.ContentLength = dataBytes.Length;
+
+                            Stream strm = httpReq.GetRequestStream();
+                            strm.Write(dataBytes, 0, dataBytes.Length);
+                            strm.Close();
+                        }
+                    }
+                }
+
+                httpReq.Timeout = Timeout;
+
                 res = (HttpWebResponse) httpReq.GetResponse();
 
                 using (Stream stream = res.GetResponseStream())

@@ -30,7 +30,7 @@ namespace FentaDex.Api
 		public List<GoogleGroupError> ValidateRequest()
 		{
 			List<GoogleGroupError> r = new List<GoogleGroupError>();
-			if (description.Length > 300)
+			if (description?.Length > 300)
 			{
 				r.Add(new GoogleGroupError {
 					message = $"Name:{name}({email}) has too long of a description. Was truncated to 300 characters.",
@@ -38,7 +38,7 @@ namespace FentaDex.Api
 				});
 				description = description.Substring(0, 300);
 			}
-			if (name.Length > 75)
+			if (name?.Length > 75)
 			{
 				r.Add(new GoogleGroupError
 				{
