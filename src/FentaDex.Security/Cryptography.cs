@@ -3,7 +3,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using Convert = System.Convert;
 
 namespace FentaDex.Security
 {
@@ -39,13 +38,13 @@ namespace FentaDex.Security
             var iv = GenerateUniqueKey(8, charSet);
             tripleDes.IV = Encoding.UTF8.GetBytes(iv);
             tripleDes.Mode = cMode;
-            var tripleDesEncyptor = tripleDes.CreateEncryptor();
+            var tripleDesEncryptor = tripleDes.CreateEncryptor();
             var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
-            string encryptedText = Convert.ToBase64String(tripleDesEncyptor.TransformFinalBlock(plainTextBytes, 0, plainTextBytes.Length));
+            string encryptedText = Convert.ToBase64String(tripleDesEncryptor.TransformFinalBlock(plainTextBytes, 0, plainTextBytes.Length));
             encryptedText = iv + (encryptedText.Replace("+", "@@12"));
             tripleDes.Dispose();
             md5.Dispose();
-            tripleDesEncyptor.Dispose();
+            tripleDesEncryptor.Dispose();
             return encryptedText;
         }
 
@@ -71,8 +70,7 @@ namespace FentaDex.Security
             tripleDesCryptoService.IV = Encoding.UTF8.GetBytes(iv);
             using var decryptor = tripleDesCryptoService.CreateDecryptor();
             var bytes = Convert.FromBase64String(base64Text);
-            var decodedString = Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
-            return decodedString;
+            return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
         }
 
         /// <summary>
@@ -125,11 +123,11 @@ namespace FentaDex.Security
             CipherMode cMode,
             bool matchBlockSize)
         {
-            RijndaelManaged rDel;
+            RijndaelManaged rijndael;
 
             if (!matchBlockSize)
             {
-                rDel = new RijndaelManaged
+                rijndael = new RijndaelManaged
                 {
                     Key = keyArray,
                     Padding = PaddingMode.PKCS7,
@@ -139,18 +137,16 @@ namespace FentaDex.Security
             }
             else
             {
-                rDel = new RijndaelManaged
+                rijndael = new RijndaelManaged
                 {
                     BlockSize = blockSize, Key = keyArray, Padding = PaddingMode.PKCS7, IV = iv, Mode = cMode
                 };
             }
 
-            using (var cryptoProvider = rDel)
-            using (var cTransform = cryptoProvider.CreateEncryptor())
+            using (rijndael)
+            using (var encryptor = rijndael.CreateEncryptor())
             {
-                var resultArray = 
-                    cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
-                return resultArray;
+                return encryptor.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
             }
         }
 
@@ -178,11 +174,11 @@ namespace FentaDex.Security
             }
 
             var keyArray = Encoding.UTF8.GetBytes(key);
-            var toEncryptArray = Convert.FromBase64String(base64Text);
+            var toDecryptArray = Convert.FromBase64String(base64Text);
 
             var ivArray = Encoding.UTF8.GetBytes(iv);
 
-            var resultArray = DecryptAesByteArray(toEncryptArray, keyArray, ivArray, blockSize, cMode, matchBlockSize);
+            var resultArray = DecryptAesByteArray(toDecryptArray, keyArray, ivArray, blockSize, cMode, matchBlockSize);
             return Encoding.UTF8.GetString(resultArray);
         }
 
@@ -197,11 +193,11 @@ namespace FentaDex.Security
         /// <returns>a decrypted byte array</returns>
         private static byte[] DecryptAesByteArray(byte[] encryptedArray, byte[] keyArray, byte[] iv, int blockSize, CipherMode cMode, bool matchBlockSize)
         {
-            RijndaelManaged rDel;
+            RijndaelManaged rijndael;
 
             if (!matchBlockSize)
             {
-                rDel = new RijndaelManaged
+                rijndael = new RijndaelManaged
                 {
                     Key = keyArray,
                     Padding = PaddingMode.PKCS7,
@@ -211,17 +207,16 @@ namespace FentaDex.Security
             }
             else
             {
-                rDel = new RijndaelManaged
+                rijndael = new RijndaelManaged
                 {
                     BlockSize = blockSize, Key = keyArray, Padding = PaddingMode.PKCS7, IV = iv, Mode = cMode
                 };
             }
 
-            using (var cryptoService = rDel)
-            using (var decryptor = cryptoService.CreateDecryptor())
+            using (rijndael)
+            using (var decryptor = rijndael.CreateDecryptor())
             {
-                var resultArray = decryptor.TransformFinalBlock(encryptedArray, 0, encryptedArray.Length);
-                return resultArray;
+                return decryptor.TransformFinalBlock(encryptedArray, 0, encryptedArray.Length);
             }
         }
         #endregion
@@ -389,15 +384,13 @@ namespace FentaDex.Security
 
             // Setup our ivArray from the byte array
             var ivArray = new byte[16];
-            System.Buffer.BlockCopy(msByteArray, 0, ivArray, 0, 16);
+            Buffer.BlockCopy(msByteArray, 0, ivArray, 0, 16);
 
             // Setup our toDecrypt data array from the remainder of the byte aray
             var toDecryptArray = new byte[msByteArray.Length - 16];
-            System.Buffer.BlockCopy(msByteArray, 16, toDecryptArray, 0, msByteArray.Length - 16);
+            Buffer.BlockCopy(msByteArray, 16, toDecryptArray, 0, msByteArray.Length - 16);
 
-            var results = DecryptAesByteArray(toDecryptArray, keyArray, ivArray, 256, CipherMode.CBC, false);
-
-            return results;
+            return DecryptAesByteArray(toDecryptArray, keyArray, ivArray, 256, CipherMode.CBC, false);
         }
         /// <summary>
         /// Encrypt a Stream, outputs a Stream
@@ -596,26 +589,26 @@ namespace FentaDex.Security
         /// <returns>Unique Key</returns>
         public static string GenerateUniqueKey(int maxSize, CharacterSet charSet)
         {
-            var sb2 = new StringBuilder();
+            var sb = new StringBuilder();
             if (charSet == CharacterSet.Full)
             {
                 for (var i = 1; i <= 127; i++)
                 {
-                    sb2.Append((char)i);
+                    sb.Append((char)i);
                 }
             }
             else if (charSet == CharacterSet.Extended)
             {
                 for (var i = 32; i <= 126; i++)
                 {
-                    sb2.Append((char)i);
+                    sb.Append((char)i);
                 }
             }
             else
             {
-                sb2.Append("abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ1234567890");
+                sb.Append("abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ1234567890");
             }
-            char[] chars = sb2.ToString().ToCharArray();
+            char[] chars = sb.ToString().ToCharArray();
             byte[] data = new byte[1];
             var crypto = new RNGCryptoServiceProvider();
             crypto.GetNonZeroBytes(data);

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
-using Convert = System.Convert;
 
 namespace FentaDex.Security
 {
@@ -22,18 +21,16 @@ namespace FentaDex.Security
         public static string MD5Hash(string dataToHash)
         {
             var returnString = "";
-            string[] hashedSetString = new string[16];
-            MD5 md = new MD5CryptoServiceProvider();
-            byte[] getByteData = Encoding.UTF8.GetBytes(dataToHash);
-            byte[] md5Hash = md.ComputeHash(getByteData);
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] data = Encoding.UTF8.GetBytes(dataToHash);
+            byte[] md5Hash = md5.ComputeHash(data);
 
             for (int i = 0; i < md5Hash.Length; i++)
             {
-                hashedSetString[i] = md5Hash[i].ToString("x2");
-                returnString += hashedSetString[i];
+                returnString += md5Hash[i].ToString("x2");
             }
 
-            md.Dispose();
+            md5.Dispose();
             return returnString;
         }
 
@@ -46,9 +43,8 @@ namespace FentaDex.Security
         public static string Sha1Hash(string text, Encoding enc)
         {
             var buffer = enc.GetBytes(text);
-            using var sha512 = new SHA1CryptoServiceProvider();
-            var output = BitConverter.ToString(sha512.ComputeHash(buffer)).Replace("-", "");
-            return output;
+            using var sha1 = new SHA1CryptoServiceProvider();
+            return BitConverter.ToString(sha1.ComputeHash(buffer)).Replace("-", "");
         }
 
         /// <summary>
@@ -60,7 +56,6 @@ namespace FentaDex.Security
         /// <returns>An Encoded Hmac SHA 256 Hash</returns>
         public static string HmacSha256Hash(string toHash, string salt, int hashLoops = 0)
         {
-            var result = "";
             var buffer = Encoding.UTF8.GetBytes(toHash);
             var saltBuffer = Encoding.UTF8.GetBytes(salt);
             using (var hmac = new HMACSHA256(saltBuffer))
@@ -75,10 +70,8 @@ namespace FentaDex.Security
                     }
                 }
 
-                result = TypeCasting.Hex.BytesToHex(buffer);
+                return TypeCasting.Hex.BytesToHex(buffer);
             }
-
-            return result;
         }
 
         /// <summary>
@@ -90,7 +83,6 @@ namespace FentaDex.Security
         /// <returns>an encoded Hmac SHA 512 hash</returns>
         public static string HmacSha512Hash(string toHash, string salt, int hashLoops)
         {
-            var result = "";
             var buffer = Encoding.UTF8.GetBytes(toHash);
             var saltBuffer = Encoding.UTF8.GetBytes(salt);
             using (var hmac = new HMACSHA512(saltBuffer))
@@ -105,10 +97,8 @@ namespace FentaDex.Security
                     }
                 }
 
-                result = TypeCasting.Hex.BytesToHex(buffer);
+                return TypeCasting.Hex.BytesToHex(buffer);
             }
-
-            return result;
         }
 
         /// <summary>
@@ -120,7 +110,6 @@ namespace FentaDex.Security
         /// <returns>a 256 bit SHA hash</returns>
         public static string Sha256Hash(string toHash, string salt, int hashLoops)
         {
-            var result = "";
             var buffer = Encoding.UTF8.GetBytes(toHash);
             var saltBuffer = Encoding.UTF8.GetBytes(salt);
             using (var sha256 = new SHA256Managed())
@@ -132,10 +121,8 @@ namespace FentaDex.Security
                 {
                     buffer = sha256.ComputeHash(Combine(saltBuffer, buffer));
                 }
-                result = TypeCasting.Hex.BytesToHex(sha256.ComputeHash(buffer));
+                return TypeCasting.Hex.BytesToHex(sha256.ComputeHash(buffer));
             }
-
-            return result;
         }
 
         /// <summary>
@@ -172,8 +159,8 @@ namespace FentaDex.Security
         private static byte[] Combine(byte[] firstArray, byte[] secondArray)
         {
             byte[] result = new byte[firstArray.Length + secondArray.Length];
-            System.Buffer.BlockCopy(firstArray, 0, result, 0, firstArray.Length);
-            System.Buffer.BlockCopy(secondArray, 0, result, firstArray.Length, secondArray.Length);
+            Buffer.BlockCopy(firstArray, 0, result, 0, firstArray.Length);
+            Buffer.BlockCopy(secondArray, 0, result, firstArray.Length, secondArray.Length);
             return result;
         }
 
@@ -185,10 +172,10 @@ namespace FentaDex.Security
         public static string GenerateRandomSalt(int size)
         {
             using var rngCrypto = new RNGCryptoServiceProvider();
-            var arr = new byte[size];
-            rngCrypto.GetBytes(arr);
+            var salt = new byte[size];
+            rngCrypto.GetBytes(salt);
 
-            return TypeCasting.Hex.BytesToHex(arr);
+            return TypeCasting.Hex.BytesToHex(salt);
 
         }
     }

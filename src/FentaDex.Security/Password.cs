@@ -11,7 +11,7 @@ namespace FentaDex.Security
         /// <param name="plainTextPassword">Password in plain text to be hashed</param>
         /// <param name="hashLoops">Number of times to loop through the hash</param>
         /// <returns>Returns the hashed password</returns>
-        [Obsolete("Use HashPasswordHmac instead")]
+        [Obsolete("Use HashPasswordWithHmac instead")]
         public static string HashPassword(string plainTextPassword, int hashLoops)
         {
             return HashPassword(plainTextPassword, hashLoops, false);
@@ -22,7 +22,7 @@ namespace FentaDex.Security
         /// <param name="plainTextPassword">Password in plain text to be validated</param>
         /// <param name="correctHash">Hash that has been determined correct utilizing the InitialPasswordHash Function</param>
         /// <returns>returns true if valid and false if invalid</returns>
-        [Obsolete("Use ValidatePasswordHmac instead")]
+        [Obsolete("Use ValidatePasswordWithHmac instead")]
         public static bool ValidatePassword(string plainTextPassword, string correctHash, int hashLoops)
         {
             return ValidatePassword(plainTextPassword, correctHash, hashLoops, false);
@@ -120,14 +120,11 @@ namespace FentaDex.Security
                 throw new ArgumentException("Correct Hash must be at least 128 characters!");
             }
 
-            var salt = "";
-            salt = correctHash.Substring(0, useSHA512 ? 128 : 64);
+            var salt = correctHash.Substring(0, useSHA512 ? 128 : 64);
 
             var correctPassword = useSHA512 ? correctHash.Substring(128) : correctHash.Substring(64, 64);
 
-            var validationHash = "";
-
-            validationHash = useSHA512
+            var validationHash = useSHA512
                 ? HashPasswordUsingSha512(salt + plainTextPassword, salt, hashLoops)
                 : HashPasswordUsingSha256(salt + plainTextPassword, salt, hashLoops);
 
@@ -209,9 +206,7 @@ namespace FentaDex.Security
 
             var correctPassword = use512 ? correctHash.Substring(128) : correctHash.Substring(64, 64);
 
-            var validationHash = "";
-
-            validationHash = use512
+            var validationHash = use512
                 ? HashPasswordUsingHmacSha512(salt + plainTextPassword, salt, hashLoops)
                 : HashPasswordUsingHmacSha256(salt + plainTextPassword, salt, hashLoops);
 
