@@ -15,7 +15,7 @@ public class Crypto
         Full = 2,
     }
 
-    [Obsolete("Use FentaDex.TypeCasting.ConvertStringToHex")]
+    [Obsolete("Use FentaDex.TypeCasting.Hex.ConvertStringToHex")]
     public static string ConvertStringToHex(string plainText)
     {
         var textHex = "";
@@ -27,7 +27,7 @@ public class Crypto
         return textHex;
     }
 
-    [Obsolete("Use FentaDex.TypeCasting.ConvertHexToString")]
+    [Obsolete("Use FentaDex.TypeCasting.Hex.ConvertHexToString")]
     public static string ConvertHexToString(string hexText)
     {
         var bytes = new byte[hexText.Length / 2];
@@ -42,14 +42,12 @@ public class Crypto
     public static string GetMD5Hash(string dataToHash)
     {
         var sb = "";
-        var hashBuilder = new string[16];
         var md5 = new MD5CryptoServiceProvider();
         var data = Encoding.UTF8.GetBytes(dataToHash);
         var hashResult = md5.ComputeHash(data);
         for (var i = 0; i < hashResult.Length; i++)
         {
-            hashBuilder[i] = hashResult[i].ToString("x2");
-            sb += hashBuilder[i];
+            sb += hashResult[i].ToString("x2");
         }
         md5.Dispose();
         return sb;
@@ -123,9 +121,7 @@ public class Crypto
 
         using var decryptor = tdes.CreateDecryptor();
         var data = Convert.FromBase64String(base64Text);
-        var result = Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 0, data.Length));
-
-        return result;
+        return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 0, data.Length));
     }
 
     [Obsolete("Use FentaDex.Security.Cryptography.EncryptAES")]
@@ -211,7 +207,7 @@ public class Crypto
         return DecryptAES(base64Text, key, CipherMode.CBC, false);
     }
 
-    [Obsolete("Use FentaDex.Security.Cryptography.DecryptAESWithMatchedBlocksize")]
+    [Obsolete("Use FentaDex.Security.Cryptography.DecryptAES")]
     public static string DecryptAESWithMatchedBlocksize(string base64Text, string key)
     {
         return DecryptAES(base64Text, key, CipherMode.CBC, true);

@@ -124,8 +124,6 @@ public class PasswordHash
 
     private static string Sha256Hex(string toHash, string salt, int hashLoops)
     {
-        var hexString = "";
-
         if (hashLoops < 1)
         {
             hashLoops = 1;
@@ -143,10 +141,8 @@ public class PasswordHash
                 convertedToHash = sha256.ComputeHash(Combine(currSalt, convertedToHash));
             }
 
-            hexString = BytesToHex(sha256.ComputeHash(convertedToHash));
+            return BytesToHex(sha256.ComputeHash(convertedToHash));
         }
-
-        return hexString;
     }
 
     private static string Sha512Hex(string toHash, string salt, int hashLoops)
@@ -185,9 +181,9 @@ public class PasswordHash
         var numBytes = use512 ? 64 : 32;
 
         using var rng = new RNGCryptoServiceProvider();
-        var stringSalt = new byte[numBytes];
-        rng.GetBytes(stringSalt);
-        return BytesToHex(stringSalt);
+        var salt = new byte[numBytes];
+        rng.GetBytes(salt);
+        return BytesToHex(salt);
     }
 
     private static string BytesToHex(byte[] toConvert)
