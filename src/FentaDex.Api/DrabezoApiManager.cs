@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System;
-using Newtonsoft.Json.Linq;
 
 namespace FentaDex.Api
 {
@@ -21,10 +20,10 @@ namespace FentaDex.Api
 
 
             Exception httpException = null;
-            System.Net.HttpWebResponse status = null;
-            var result = new RequestUtilities().UrlRequest(gatewayUrl, form, RequestUtilities.DataType.FormUrlEncoded, verbType: RequestUtilities.Verb.Post, ex: ref httpException, res: ref status, authType: RequestUtilities.AuthType.Basic, username: consumerKey, password: consumerSecret, acceptType: RequestUtilities.AcceptType.Json);
+            System.Net.HttpWebResponse response = null;
+            var result = new RequestUtilities().UrlRequest(gatewayUrl, form, RequestUtilities.DataType.FormUrlEncoded, verbType: RequestUtilities.Verb.Post, ex: ref httpException, res: ref response, authType: RequestUtilities.AuthType.Basic, username: consumerKey, password: consumerSecret, acceptType: RequestUtilities.AcceptType.Json);
             if (httpException != null)
-                return new DrabezoApiTokenResponse() { error = new GoogleGroupError() { message = httpException.Message, code = (int?)status?.StatusCode ?? 0 } };
+                return new DrabezoApiTokenResponse() { error = new GoogleGroupError() { message = httpException.Message, code = (int?)response?.StatusCode ?? 0 } };
             return JsonConvert.DeserializeObject<DrabezoApiTokenResponse>(result);
         }
     }

@@ -29,10 +29,10 @@ namespace FentaDex.Api
 
 		public List<GoogleGroupError> ValidateRequest()
 		{
-			List<GoogleGroupError> r = new List<GoogleGroupError>();
+			List<GoogleGroupError> errors = new List<GoogleGroupError>();
 			if (description?.Length > 300)
 			{
-				r.Add(new GoogleGroupError {
+				errors.Add(new GoogleGroupError {
 					message = $"Name:{name}({email}) has too long of a description. Was truncated to 300 characters.",
 					metadata = $"Name:{name}, Email:{email}"
 				});
@@ -40,14 +40,14 @@ namespace FentaDex.Api
 			}
 			if (name?.Length > 75)
 			{
-				r.Add(new GoogleGroupError
+				errors.Add(new GoogleGroupError
 				{
 					message = $"Name:{name}({email}) has too long of a name. Was truncated to 75 characters.",
 					metadata = $"Name:{name}, Email:{email}"
 				});
 				name = name.Substring(0, 75);
 			}
-			return r;
+			return errors;
 		}
 	}
 	public class GoogleGroupRequest

@@ -10,8 +10,8 @@ public static class GoogleGroupService
         string googleGroupApi = "https://gateway.api.example/ggroups/v1",
         string tokenUrl = "https://gateway.api.campus.example/token")
     {
-        var gManager = new GoogleGroupsManager(consumerKey, consumerSecret, googleGroupApi, tokenUrl);
-        return gManager.UpdateGoogleGroups(groupsWithMembers);
+        var manager = new GoogleGroupsManager(consumerKey, consumerSecret, googleGroupApi, tokenUrl);
+        return manager.UpdateGoogleGroups(groupsWithMembers);
     }
     
     public static GoogleGroupError ToGoogleGroupError(this HttpWebResponse res, string googleGroup = null,

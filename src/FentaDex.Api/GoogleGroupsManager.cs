@@ -15,7 +15,7 @@ namespace FentaDex.Api
 {
     public class GoogleGroupsManager
     {
-        private static readonly string BeaererTokenKey = "BeaererToken";
+        private static readonly string BearerTokenKey = "BearerToken";
         private static readonly ReaderWriterLockSlim cacheLock = new ReaderWriterLockSlim();
 
         public enum GroupMemberRole
@@ -51,7 +51,7 @@ namespace FentaDex.Api
                     {
                         tokenCache = new MemoryCache("GoogleApiCache");
                     }
-                    var rtn = tokenCache.Get(BeaererTokenKey) as String;
+                    var rtn = tokenCache.Get(BearerTokenKey) as String;
                     if (rtn != null)
                     {
                         return rtn;
@@ -65,7 +65,7 @@ namespace FentaDex.Api
                 cacheLock.EnterUpgradeableReadLock();
                 try
                 {
-                    var rtn = tokenCache.Get(BeaererTokenKey) as string;
+                    var rtn = tokenCache.Get(BearerTokenKey) as string;
                     if (rtn != null)
                     {
                         return rtn;
@@ -86,8 +86,8 @@ namespace FentaDex.Api
                         }
 
                         // update the timeout to be 50 minutes so we don't run out the time.
-                        tokenCache.Set(BeaererTokenKey, response.bearerToken, DateTimeOffset.Now.AddMinutes(50));
-                        return tokenCache.Get(BeaererTokenKey) as string;
+                        tokenCache.Set(BearerTokenKey, response.bearerToken, DateTimeOffset.Now.AddMinutes(50));
+                        return tokenCache.Get(BearerTokenKey) as string;
                     }
                     finally
                     {
@@ -138,7 +138,7 @@ namespace FentaDex.Api
 
         public List<GoogleGroupError> UpdateGoogleGroups(List<GoogleGroup> groupsWithMembers)
         {
-            ConcurrentBag<GoogleGroupError> errorList = new System.Collections.Concurrent.ConcurrentBag<GoogleGroupError>();
+            ConcurrentBag<GoogleGroupError> errorList = new ConcurrentBag<GoogleGroupError>();
             if (groupsWithMembers?.Any() != true)
             {
                 errorList.Add(new GoogleGroupError { code = 500, message = "Please provide a list of Google Groups. None found." });
@@ -302,8 +302,7 @@ namespace FentaDex.Api
                         {
                             if (addResponse?.error?.code != 409) // this is a duplicate, just ignore it.
                             {
-                                var error1 = addResponse.error;
-                                errorList.Add(error1);
+                                errorList.Add(addResponse.error);
                                 return;
                             }
                         }
@@ -332,12 +331,8 @@ namespace FentaDex.Api
             Exception exception = null;
 
             string url = googleGroupUrl + "/register";
-            string data = null;
-            RequestUtilities.DataType dataType = RequestUtilities.DataType.Json;
-            RequestUtilities.Verb verb = RequestUtilities.Verb.Post;
 
-            var response = requestUtilities.UrlRequest(url, data, dataType, verb, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, null, bearerTokenInput);
-            return response;
+            return requestUtilities.UrlRequest(url, null, RequestUtilities.DataType.Json, RequestUtilities.Verb.Post, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, null, bearerTokenInput);
         }
 
 
@@ -354,13 +349,11 @@ namespace FentaDex.Api
             HttpWebResponse res = null;
 
             string url = googleGroupUrl + "/admin/directory/v1/groups";
-            string data = json;
-            var response = requestUtilities.UrlRequest(url, data, RequestUtilities.DataType.Json, RequestUtilities.Verb.Post, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, null, bearerToken);
+            var response = requestUtilities.UrlRequest(url, json, RequestUtilities.DataType.Json, RequestUtilities.Verb.Post, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, null, bearerToken);
 
             if (WebRequestHelpers.IsSuccessStatusCode(res))
             {
-                var jsonBack = JsonConvert.DeserializeObject<GroupInsertResponse>(response);
-                return jsonBack;
+                return JsonConvert.DeserializeObject<GroupInsertResponse>(response);
             }
             return new GroupInsertResponse { error = GoogleGroupService.ToGoogleGroupError(res, googleGroup: group.email, methodResponse: response, message: group.name) };
         }
@@ -444,8 +437,7 @@ namespace FentaDex.Api
             var json = JsonConvert.SerializeObject(group, Formatting.None, settings);
 
             string url = googleGroupUrl + "/groups/v1/groups/" + groupEmailEncoded;
-            string data = json;
-            var response = requestUtilities.UrlRequest(url, data, RequestUtilities.DataType.Json, RequestUtilities.Verb.Patch, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, null, bearerToken);
+            var response = requestUtilities.UrlRequest(url, json, RequestUtilities.DataType.Json, RequestUtilities.Verb.Patch, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, null, bearerToken);
 
             var rtn = new GoogleGroupResponse();
 
@@ -500,8 +492,8 @@ namespace FentaDex.Api
                 };
             }
 
-            Exception googleGroupRemoveException = null;
-            HttpWebResponse googleGroupRemoveResult = null;
+            Exception exception = null;
+            HttpWebResponse res = null;
 
             JsonSerializerSettings settings = new JsonSerializerSettings();
             settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
@@ -509,11 +501,11 @@ namespace FentaDex.Api
 
             var groupEmailEncoded = HttpUtility.UrlEncode(groupEmail);
             RequestUtilities requestUtilities = new RequestUtilities();
-            var googleGroupRemoveResponse = requestUtilities.UrlRequest(googleGroupUrl + "/admin/directory/v1/groups/" + groupEmailEncoded + "/members", json, RequestUtilities.DataType.Json, RequestUtilities.Verb.Post, ref googleGroupRemoveException, ref googleGroupRemoveResult, RequestUtilities.AuthType.Bearer, null, null, RequestUtilities.AcceptType.Json, bearerToken);
+            var response = requestUtilities.UrlRequest(googleGroupUrl + "/admin/directory/v1/groups/" + groupEmailEncoded + "/members", json, RequestUtilities.DataType.Json, RequestUtilities.Verb.Post, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, RequestUtilities.AcceptType.Json, bearerToken);
 
-            if (WebRequestHelpers.IsSuccessStatusCode(googleGroupRemoveResult))
+            if (WebRequestHelpers.IsSuccessStatusCode(res))
             {
-                var rtn = JsonConvert.DeserializeObject<GroupMemberResponse>(googleGroupRemoveResponse);
+                var rtn = JsonConvert.DeserializeObject<GroupMemberResponse>(response);
                 if (rtn.error != null)
                 {
                     rtn.error.googleGroup = groupEmail;
@@ -521,17 +513,17 @@ namespace FentaDex.Api
                 }
                 return rtn;
             }
-            var jsonError = GoogleGroupService.ToGoogleGroupError(googleGroupRemoveResult, googleGroupMember: googleGroupMember.email, googleGroup: groupEmail, methodResponse: googleGroupRemoveResponse, message: googleGroupRemoveException?.Message);
+            var jsonError = GoogleGroupService.ToGoogleGroupError(res, googleGroupMember: googleGroupMember.email, googleGroup: groupEmail, methodResponse: response, message: exception?.Message);
 
             // this is a duplicate, just try to put the new entry in. 
             if (jsonError.code == 409)
             {
-                var googleGroupEmailOtherEncoded = HttpUtility.UrlEncode(googleGroupMember.email);
-                googleGroupRemoveResponse = requestUtilities.UrlRequest(googleGroupUrl + "/admin/directory/v1/groups/" + groupEmailEncoded + "/members/" + googleGroupEmailOtherEncoded, json, RequestUtilities.DataType.Json, RequestUtilities.Verb.Put, ref googleGroupRemoveException, ref googleGroupRemoveResult, RequestUtilities.AuthType.Bearer, null, null, RequestUtilities.AcceptType.Json, bearerToken);
+                var memberEmailEncoded = HttpUtility.UrlEncode(googleGroupMember.email);
+                response = requestUtilities.UrlRequest(googleGroupUrl + "/admin/directory/v1/groups/" + groupEmailEncoded + "/members/" + memberEmailEncoded, json, RequestUtilities.DataType.Json, RequestUtilities.Verb.Put, ref exception, ref res, RequestUtilities.AuthType.Bearer, null, null, RequestUtilities.AcceptType.Json, bearerToken);
 
-                if (WebRequestHelpers.IsSuccessStatusCode(googleGroupRemoveResult))
+                if (WebRequestHelpers.IsSuccessStatusCode(res))
                 {
-                    var rtn = JsonConvert.DeserializeObject<GroupMemberResponse>(googleGroupRemoveResponse);
+                    var rtn = JsonConvert.DeserializeObject<GroupMemberResponse>(response);
                     if (rtn.error != null)
                     {
                         rtn.error.googleGroup = groupEmail;
@@ -568,9 +560,7 @@ namespace FentaDex.Api
                 return null;
             }
 
-            var jsonError = GoogleGroupService.ToGoogleGroupError(res, googleGroup: groupEmail, googleGroupMember: memberKey, methodResponse: response, message: exception?.Message);
-
-            return jsonError;
+            return GoogleGroupService.ToGoogleGroupError(res, googleGroup: groupEmail, googleGroupMember: memberKey, methodResponse: response, message: exception?.Message);
         }
 
         public GroupMembersResponse GoogleGroupGetMembers(string groupEmail)
@@ -596,8 +586,7 @@ namespace FentaDex.Api
 
             if (WebRequestHelpers.IsSuccessStatusCode(res))
             {
-                var result = JsonConvert.DeserializeObject<GroupMembersResponse>(response);
-                return result;
+                return JsonConvert.DeserializeObject<GroupMembersResponse>(response);
             }
 
             return new GroupMembersResponse
@@ -635,8 +624,8 @@ namespace FentaDex.Api
             {
                 try
                 {
-                    MailAddress a = new MailAddress(email);
-                    return a.User + "@g-groups.campus.example";
+                    MailAddress address = new MailAddress(email);
+                    return address.User + "@g-groups.campus.example";
                 }
                 catch (FormatException)
                 {
