@@ -1,5 +1,5 @@
+using System;
 using System.Globalization;
-using Convert = System.Convert;
 
 namespace FentaDex.TypeCasting
 {
@@ -10,11 +10,10 @@ namespace FentaDex.TypeCasting
             var isNumber = false;
             if (testObject != null)
             {
-                double returnNumber;
                 isNumber = double.TryParse(Convert.ToString(testObject),
                     NumberStyles.Any,
                     NumberFormatInfo.InvariantInfo,
-                    out returnNumber);
+                    out _);
             }
 
             return isNumber;
