@@ -115,14 +115,11 @@ namespace FentaDex.Web
         private static string GetStaticHtmlContent(string url,
             Encoding encoding)
         {
-            string data;
             using (WebClient client = new WebClient())
             {
                 client.Encoding = encoding;
-                data = client.DownloadString(url);
+                return client.DownloadString(url);
             }
-
-            return data;
         }
     }
 }
