@@ -18,39 +18,19 @@ public class Crypto
     [Obsolete("Use FentaDex.TypeCasting.Hex.ConvertStringToHex")]
     public static string ConvertStringToHex(string plainText)
     {
-        var textHex = "";
-        var bytes = Encoding.UTF8.GetBytes(plainText);
-        for (var i = 0; i < bytes.Length; i++)
-        {
-            textHex += bytes[i].ToString("x2");
-        }
-        return textHex;
+        return FentaDex.TypeCasting.Hex.ConvertStringToHex(plainText);
     }
 
     [Obsolete("Use FentaDex.TypeCasting.Hex.ConvertHexToString")]
     public static string ConvertHexToString(string hexText)
     {
-        var bytes = new byte[hexText.Length / 2];
-        for (var i = 0; i < hexText.Length; i += 2)
-        {
-            bytes[i / 2] = Convert.ToByte(hexText.Substring(i, 2), 16);
-        }
-        return Encoding.UTF8.GetString(bytes);
+        return FentaDex.TypeCasting.Hex.ConvertHexToString(hexText);
     }
 
     [Obsolete("Use FentaDex.Security.Hash.MD5Hash")]
     public static string GetMD5Hash(string dataToHash)
     {
-        var sb = "";
-        var md5 = new MD5CryptoServiceProvider();
-        var data = Encoding.UTF8.GetBytes(dataToHash);
-        var hashResult = md5.ComputeHash(data);
-        for (var i = 0; i < hashResult.Length; i++)
-        {
-            sb += hashResult[i].ToString("x2");
-        }
-        md5.Dispose();
-        return sb;
+        return FentaDex.Security.Hash.MD5Hash(dataToHash);
     }
 
     [Obsolete("Use FentaDex.Security.Hash.Sha1Hash")]

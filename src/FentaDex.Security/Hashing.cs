@@ -20,18 +20,12 @@ namespace FentaDex.Security
         /// <returns>An MD5 Hash</returns>
         public static string MD5Hash(string dataToHash)
         {
-            var returnString = "";
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] data = Encoding.UTF8.GetBytes(dataToHash);
             byte[] md5Hash = md5.ComputeHash(data);
 
-            for (int i = 0; i < md5Hash.Length; i++)
-            {
-                returnString += md5Hash[i].ToString("x2");
-            }
-
             md5.Dispose();
-            return returnString;
+            return TypeCasting.Hex.BytesToHex(md5Hash);
         }
 
         /// <summary>
